@@ -35,7 +35,7 @@ namespace Torritix.SupportAssist.Client.Plugin.DataSanitization.DataStore
             _key = GetRandomSecureKey();
         }
 
-        public bool SaveAppSettingValue(EDataSanitizationAppSetting appSetting, string value, bool encrypt)
+        public bool SaveAppSettingValue(EDataSanitizationAppSetting appSetting, string value, bool encrypt = false)
         {
             bool isSucceed = false;
 

@@ -13,9 +13,9 @@ public interface ISanitizationDataAccess
     /// </summary>
     /// <param name="appSetting">Required App-Setting.</param>
     /// <param name="value">Value to be saved.</param>
-    /// <param name="encrypt">Flag, which indicates whether it to be encrypted or not.</param>
+    /// <param name="isEncrypted">Flag, which indicates whether it to be encrypted or not.</param>
     /// <returns>Flag, which indicates whether the operation has succeeded or not.</returns>
-    public bool SaveAppSettingValue(EDataSanitizationAppSetting appSetting, string value, bool encrypt);
+    public bool SaveAppSettingValue(EDataSanitizationAppSetting appSetting, string value, bool isEncrypted = false);
 
     /// <summary>
     /// Get's the value based on the request.
