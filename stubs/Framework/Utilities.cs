@@ -5,6 +5,7 @@ using System.IO.Compression;
 using System.Net;
 using System.Net.NetworkInformation;
 using System.Security.Cryptography;
+using System.Text;
 using System.Xml.Serialization;
 using Torritix.SupportAssist.Client.DomainModel;
 using Torritix.SupportAssist.Client.Logger;
@@ -40,13 +41,13 @@ namespace Torritix.SupportAssist.Client.Utilities
         /// <summary>Serializes an object to XML.</summary>
         public static string ToSerializedXml<T>(this T value, bool prettyPrint = false)
         {
-            using var writer = new StringWriter();
-            using (var xmlWriter = System.Xml.XmlWriter.Create(writer, new System.Xml.XmlWriterSettings { Indent = prettyPrint }))
+            using var stream = new MemoryStream();
+            using (var xmlWriter = System.Xml.XmlWriter.Create(stream, new System.Xml.XmlWriterSettings { Indent = prettyPrint, Encoding = new UTF8Encoding(false) }))
             {
                 new XmlSerializer(typeof(T)).Serialize(xmlWriter, value);
             }
 
-            return writer.ToString();
+            return Encoding.UTF8.GetString(stream.ToArray());
         }
     }
 

@@ -28,7 +28,7 @@ namespace Torritix.SupportAssist.Client.Host
             var endPoints = new ConfigurationBuilder().AddJsonFile(Path.Combine(baseDirectory, "endPoints.json")).Build();
             string parametersUrl = new EncryptionDecryption().DecryptString(endPoints["DdacParametersUrl"], new EApiKeyProvider().GetAccessProviderKey());
             string parametersXml = File.ReadAllText(Path.Combine(baseDirectory, "gateway", "SanitizationParameters.xml"));
-            Gateway = new GatewayStandIn(settings, parametersUrl, BuildPackage(Path.Combine(baseDirectory, "package")), parametersXml, rsa.ToXmlString(false));
+            Gateway = new GatewayStandIn(settings, parametersUrl, BuildPackage(baseDirectory), parametersXml, rsa.ToXmlString(false));
         }
 
         /// <summary>Settings of the host.</summary>
@@ -76,10 +76,11 @@ namespace Torritix.SupportAssist.Client.Host
         /// <inheritdoc/>
         public void Dispose() => Gateway.Dispose();
 
-        private static string BuildPackage(string packageDirectory)
+        private static string BuildPackage(string baseDirectory)
         {
-            string workDirectory = Directory.CreateTempSubdirectory("ddac-package").FullName;
-            ZipFile.CreateFromDirectory(packageDirectory, Path.Combine(workDirectory, "Ddac.zip"));
+            string workDirectory = Path.Combine(baseDirectory, "gateway");
+            File.Delete(Path.Combine(workDirectory, "Ddac.zip"));
+            ZipFile.CreateFromDirectory(Path.Combine(baseDirectory, "package"), Path.Combine(workDirectory, "Ddac.zip"));
             using var gcab = Process.Start(new ProcessStartInfo("gcab", "-c Ddac.cab Ddac.zip") { WorkingDirectory = workDirectory });
             gcab.WaitForExit();
             if (gcab.ExitCode != 0)
