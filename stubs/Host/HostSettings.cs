@@ -1,6 +1,7 @@
 // Stand-in host settings: what the agent and its other plug-ins would know about this machine, read
 // from host-settings.json beside the program.
 using System.Text.Json;
+using Torritix.SupportAssist.Client.DomainModel;
 
 namespace Torritix.SupportAssist.Client.Host
 {
@@ -41,6 +42,9 @@ namespace Torritix.SupportAssist.Client.Host
 
         /// <summary>The gateway's silent-notification header.</summary>
         public string SilentNotification { get; set; }
+
+        /// <summary>The client's proxy; none when absent.</summary>
+        public Proxy Proxy { get; set; }
 
         /// <summary>Site configuration values by name.</summary>
         public Dictionary<string, string> SiteConfiguration { get; set; } = [];

@@ -52,7 +52,7 @@ namespace Torritix.SupportAssist.Client.Host
         }
 
         /// <inheritdoc/>
-        public Task<Proxy> GetProxyAsync() => Task.FromResult(new Proxy { ProxyOption = EProxyOption.None });
+        public Task<Proxy> GetProxyAsync() => Task.FromResult(settings.Proxy);
 
         /// <inheritdoc/>
         public Task<string> GetAppSettingsValueAsync(EAppSetting setting)
