@@ -52,7 +52,7 @@ namespace Torritix.SupportAssist.Client.Host
         /// <summary>Reads the settings from a JSON file.</summary>
         public static HostSettings Load(string path)
         {
-            return JsonSerializer.Deserialize<HostSettings>(File.ReadAllText(path));
+            return JsonSerializer.Deserialize<HostSettings>(File.ReadAllText(path), new JsonSerializerOptions { ReadCommentHandling = JsonCommentHandling.Skip });
         }
     }
 }
