@@ -96,6 +96,19 @@ public class EraseCommandTests(PluginHost host)
         Assert.Empty(host.Host.Notifications.Shown);
     }
 
+    [Fact(Timeout = 120000)]
+    public async Task FailedDownloadEndsTheFlowAndKeepsTheRetryJob()
+    {
+        host.Host.Settings.SiteConfiguration["BaseUpdateUrl"] = "http://localhost:5089/ddac/Missing.cab";
+
+        await host.SanitizeAsync(_manager, 1);
+
+        Assert.False(File.Exists(Path.Combine(host.PackageDir, "Ddac.cab")));
+        Assert.True(host.Host.Scheduler.Jobs.ContainsKey("DerDownload_RetrySchedule"));
+        Assert.False(host.SubAgentEnded);
+        Assert.Empty(host.Host.Notifications.Shown);
+    }
+
     [Fact]
     public async Task FirmwareCADisabledEndsTheFlowBeforeTheModeCheck()
     {

@@ -53,6 +53,7 @@ public sealed class PluginHost : IDisposable
         Host.Settings.IotConnected = true;
         Host.Settings.SilentNotification = "false";
         Host.Settings.AccessToken = Host.Gateway.AcceptedToken;
+        Host.Settings.SiteConfiguration["BaseUpdateUrl"] = "http://localhost:5089/ddac/Ddac.cab";
         Environment.SetEnvironmentVariable("CCTK_MSUEFICA", null);
         Host.Agent.RaisedEvents.Clear();
         Host.Notifications.Shown.Clear();
