@@ -421,9 +421,9 @@ namespace Torritix.SupportAssist.Client.Plugin.DataSanitization
             //Add Delay
             await systemUtility.AddDelayAsync(TimeSpan.FromMilliseconds(10000d));
 
-            // Throws if CentralDataStore is null; a null result only affects the folder path
+            // A missing CentralDataStore, like a null result, only affects the folder path
             // argument.
-            var installDetails = await CentralDataStore.GetInstallDetailsAsync();
+            var installDetails = CentralDataStore is { } centralDataStore ? await centralDataStore.GetInstallDetailsAsync() : null;
             var ddacFolderPath = FolderPath.GetFolderPath(EFeaurePath.DdacDir, installDetails?.ProgramDataDir);
 
             //Delete DDAC folder if exists

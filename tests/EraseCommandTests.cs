@@ -1,7 +1,10 @@
 using System.Diagnostics;
 using System.Globalization;
+using Microsoft.Extensions.DependencyInjection;
 using Torritix.SupportAssist.Client.DomainModel;
 using Torritix.SupportAssist.Client.DomainModel.Sanitization;
+using Torritix.SupportAssist.Client.Host;
+using Torritix.SupportAssist.Client.MessageRouter.Handler;
 using Torritix.SupportAssist.Client.Plugin.DataSanitization;
 using Torritix.SupportAssist.Client.Plugin.DataSanitization.Common;
 using Torritix.SupportAssist.Client.Utilities;
@@ -25,7 +28,7 @@ public class EraseCommandTests(PluginHost host)
         var (name, customData) = Assert.Single(host.Host.Notifications.Shown);
         Assert.Equal(ENotificationName.DdacSanitizeNow, name);
         DateTime eraseTime = DateTimeOffset.FromUnixTimeSeconds(commandTime).LocalDateTime.AddHours(72);
-        Assert.StartsWith(eraseTime.ToString("dd:MMM,HH:mm", CultureInfo.InvariantCulture), customData);
+        Assert.Equal(eraseTime.ToString("dd:MMM,", CultureInfo.InvariantCulture) + eraseTime.ToString("hh:mm tt", CultureInfo.InvariantCulture).ToLower(), customData);
         Assert.Equal(
             ["SanitizationInProgress_RetrySchedule", "SanitizationInProgress_SeventyTwoHoursNotification", "SanitizationInProgress_SixtyEightHoursNotification"],
             host.Host.Scheduler.Jobs.Keys.Order());
@@ -54,6 +57,19 @@ public class EraseCommandTests(PluginHost host)
 
         await _manager.SanitizeAsync(null);
         Assert.True(host.SubAgentEnded);
+    }
+
+    [Fact]
+    public async Task CommandWhileTheDataStorePluginIsMissingStillMakesItsSchedules()
+    {
+        // The plug-in's services were made with the full agent; then the agent hands it one without the store.
+        _ = DataSanitizationDependencyResolver.GetInstance().ServiceProvider.GetServices<IBaseHandler>().ToList();
+        var manager = new DataSanitizationManager(new StandInAgent([host.Host.Scheduler, host.Host.Notifications, host.Host.Uploads]));
+
+        await host.SanitizeAsync(manager, 1);
+
+        Assert.Contains("SanitizationInProgress_SixtyEightHoursNotification", host.Host.Scheduler.Jobs.Keys);
+        Assert.Contains("SanitizationInProgress_SeventyTwoHoursNotification", host.Host.Scheduler.Jobs.Keys);
     }
 
     [Fact]

@@ -1,6 +1,8 @@
+using System.Diagnostics;
 using Torritix.SupportAssist.Client.DomainModel;
 using Torritix.SupportAssist.Client.DomainModel.Sanitization;
 using Torritix.SupportAssist.Client.Plugin.DataSanitization;
+using Torritix.SupportAssist.Client.Plugin.DataSanitization.Utility;
 
 namespace DataSanitization.Tests;
 
@@ -120,6 +122,20 @@ public class EraseFlowTests(PluginHost host)
         Assert.False(File.Exists(PreinstallerFile("preferences.xml")));
         Assert.Empty(host.Host.Scheduler.Jobs);
         Assert.Equal(["Ahci:SetDccBiosInitiated", "Ahci:SetDccBiosCompleted", "Raid:SetDccBiosInitiated", "Raid:SetDccBiosCompleted"], host.ModeSwitches);
+    }
+
+    [Fact]
+    public void ProcessPastItsTimeoutIsStoppedAndCountsAsNotRun()
+    {
+        File.Delete("late.txt");
+        var watch = Stopwatch.StartNew();
+
+        var output = new DdacProcessUtility().StartProcessAndReadOutput("sh", "-c \"sleep 3; touch late.txt\"", timeout: 1000);
+
+        Assert.Equal(-1, output.ExitCode);
+        Assert.True(watch.Elapsed < TimeSpan.FromSeconds(3));
+        Thread.Sleep(3000);
+        Assert.False(File.Exists("late.txt"));
     }
 
     /// <summary>

@@ -2,6 +2,8 @@ using Microsoft.Data.Sqlite;
 using Torritix.SupportAssist.Client.DomainModel;
 using Torritix.SupportAssist.Client.Plugin.DataSanitization;
 using Torritix.SupportAssist.Client.Plugin.DataSanitization.Common;
+using Torritix.SupportAssist.Client.Plugin.DataSanitization.DataStore;
+using Torritix.SupportAssist.Client.SecurityHelper;
 
 namespace DataSanitization.Tests;
 
@@ -60,6 +62,27 @@ public class StartAndStoreTests(PluginHost host)
         Thread.Sleep(1100);
         Assert.True(dataAccess.SaveCommand(now + 500));
         Assert.Equal(now + 500, dataAccess.GetLatestCommandTime());
+    }
+
+    [Fact]
+    public void KeyRowUnreadableWhenTheStoreOpensIsNotReplaced()
+    {
+        Assert.True(host.DataAccess.SaveAppSettingValue(EDataSanitizationAppSetting.LastSyncTime, "kept", isEncrypted: true));
+
+        // Another process holds the store locked while a data access opens, so the key row cannot be read.
+        SanitizationDataAccess reopened;
+        using (var connection = new SqliteConnection("Data Source=SantizationDataStore.db"))
+        {
+            connection.Open();
+            using var command = new SqliteCommand("BEGIN EXCLUSIVE", connection);
+            command.ExecuteNonQuery();
+            reopened = new SanitizationDataAccess(new EncryptionDecryption());
+            command.CommandText = "ROLLBACK";
+            command.ExecuteNonQuery();
+        }
+
+        Assert.Equal("kept", reopened.GetAppSettingValue(EDataSanitizationAppSetting.LastSyncTime));
+        Assert.Equal("kept", host.DataAccess.GetAppSettingValue(EDataSanitizationAppSetting.LastSyncTime));
     }
 
     private static string StoredValue(EDataSanitizationAppSetting setting)

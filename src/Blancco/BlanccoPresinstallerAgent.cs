@@ -276,8 +276,8 @@ public class BlanccoPresinstallerAgent : ISanitizationPreinstallerAgent
                                    $"--force " +
                                    $"--image=\"{SanitizationOsImageFilePath}\" " +
                                    $"--named_pipe=\"{DataSanitizationConstants.Blancco.DataSanitizationPipeName}\"";
-            // The timeout is 300 * 1000 = 300000 ms. StartProcessAndReadOutput throws when it is
-            // exceeded, and the catch below turns that into false.
+            // The timeout is 300 * 1000 = 300000 ms. StartProcessAndReadOutput stops the tool when
+            // it is exceeded and returns exit code -1, which fails below.
             var blanccoWaitTimeInMilliSeconds = DataSanitizationConstants.Misc.BlanccoPreinstallerCommandTimeoutMilliseconds;
 
             //Start Process and wait for Command execution
@@ -359,7 +359,7 @@ public class BlanccoPresinstallerAgent : ISanitizationPreinstallerAgent
     /// </summary>
     /// <param name="sender">Message Sender Object.</param>
     /// <param name="e">Message Event Object.</param>
-    private void OnDataSanitizationMessageReceived(object sender, MessageEventArgs e)
+    private async void OnDataSanitizationMessageReceived(object sender, MessageEventArgs e)
     {
         try
         {
@@ -389,14 +389,14 @@ public class BlanccoPresinstallerAgent : ISanitizationPreinstallerAgent
                     };
 
                     var serializedProxyDetails = proxyRoot.ToSerializedXml(prettyPrint: true);
-                    _dataSanitizationPipeServer.SendMessageAsync(serializedProxyDetails);
+                    await _dataSanitizationPipeServer.SendMessageAsync(serializedProxyDetails);
                 }
                 else if (e.Message.Equals(DataSanitizationConstants.Blancco.GetPreferenceNamedPipeCommand,
                              StringComparison.InvariantCultureIgnoreCase))
                 {
                     // The stored preferences XML is sent unchanged except for surrounding
                     // whitespace.
-                    _dataSanitizationPipeServer.SendMessageAsync(_sanitizationParametersXml.Trim());
+                    await _dataSanitizationPipeServer.SendMessageAsync(_sanitizationParametersXml.Trim());
                 }
                 else
                 {

@@ -249,8 +249,11 @@ namespace Torritix.SupportAssist.Client.Plugin.DataSanitization.DataStore
             {
                 _logger.Debug($"Attempting to fetch random secure key.");
                 // The variable name suggests encryption, but the value is read as stored and used
-                // directly as the key.
-                var encryptedDecryptionKey = GetAppSettingValue(EDataSanitizationAppSetting.EncryptDecryptKey);
+                // directly as the key. The row is read here, not through GetAppSettingValue, so a
+                // failed read reaches the catch instead of passing for a missing key.
+                UnitOfWork.BeginTransaction();
+                var encryptedDecryptionKey = UnitOfWork.Repository<SanitizationAppSettings>().Read()?.FirstOrDefault(x => x.Key == EDataSanitizationAppSetting.EncryptDecryptKey.ToString())?.Value;
+                UnitOfWork.CommitTransaction();
                 if (!string.IsNullOrEmpty(encryptedDecryptionKey))
                 {
                     return encryptedDecryptionKey;
@@ -263,6 +266,7 @@ namespace Torritix.SupportAssist.Client.Plugin.DataSanitization.DataStore
             catch (Exception ex)
             {
                 _logger.Error($"Failed to fetch random secure key. Error : {ex.Message}");
+                UnitOfWork.RollbackTransaction();
                 return string.Empty;
             }
         }

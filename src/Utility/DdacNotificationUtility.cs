@@ -49,9 +49,9 @@ namespace Torritix.SupportAssist.Client.Plugin.DataSanitization.Utility
         {
             // The erase time is the latest command time plus 72 hours.
             DateTime sanitizeDateTime = GetSanitizationDateTime();
-            // Example: 5 March 14:30 becomes "05:mar,14:30 pm". The invariant culture keeps the
-            // month name in English, and the whole string is lowercased.
-            string customData = $"{sanitizeDateTime.ToString("dd:MMM", CultureInfo.InvariantCulture) + "," + sanitizeDateTime.ToString("HH:mm tt", CultureInfo.InvariantCulture).ToLower()}";
+            // Example: 5 March 14:30 becomes "05:Mar,02:30 pm". The invariant culture keeps the
+            // month name in English, and the time is lowercased.
+            string customData = $"{sanitizeDateTime.ToString("dd:MMM", CultureInfo.InvariantCulture) + "," + sanitizeDateTime.ToString("hh:mm tt", CultureInfo.InvariantCulture).ToLower()}";
             NotificationBehavior notificationResult =
                 await NotificationManager.ProcessNotificationAsync(ENotificationName.DdacSanitizeNow, customData);
 
@@ -107,7 +107,7 @@ namespace Torritix.SupportAssist.Client.Plugin.DataSanitization.Utility
         public async Task<bool> DisplaySixtyEightHourNotificationAsync()
         {
             DateTime sanitizeDateTime = GetSanitizationDateTime();
-            string customData = $"{sanitizeDateTime.ToString("dd:MMM", CultureInfo.InvariantCulture) + "," + sanitizeDateTime.ToString("HH:mm tt", CultureInfo.InvariantCulture).ToLower()}";
+            string customData = $"{sanitizeDateTime.ToString("dd:MMM", CultureInfo.InvariantCulture) + "," + sanitizeDateTime.ToString("hh:mm tt", CultureInfo.InvariantCulture).ToLower()}";
             NotificationBehavior notificationResult =
               await NotificationManager.ProcessNotificationAsync(ENotificationName.DdacSixtyEightHourReminder, customData);
 

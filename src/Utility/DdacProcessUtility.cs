@@ -52,14 +52,16 @@ namespace Torritix.SupportAssist.Client.Plugin.DataSanitization.Utility
                     // the defaults are returned.
                     if (process != null)
                     {
-                        // Output is read to the end before waiting, so the child cannot stall on a
-                        // full output pipe. This read has no time limit of its own, so the timeout
-                        // only bounds the wait after output closes.
-                        processOutput.StdOutput = process.StandardOutput.ReadToEnd();
-                        // The result of the wait is not checked; if the timeout passes first,
-                        // reading ExitCode on a still-running process throws and the catch returns
-                        // the -1 default.
-                        process.WaitForExit(timeout);
+                        // Output is read while waiting, so the child cannot stall on a full output
+                        // pipe. The exit and the end of output are each waited for up to the
+                        // timeout; a child that passes it is stopped and the -1 default returned.
+                        var readOutput = process.StandardOutput.ReadToEndAsync();
+                        if (!process.WaitForExit(timeout) || !readOutput.Wait(timeout))
+                        {
+                            process.Kill(true);
+                            return processOutput;
+                        }
+                        processOutput.StdOutput = readOutput.Result;
                         processOutput.ExitCode = process.ExitCode;
                         _logger.Info($"Process :{fileName} | ExitCode: {process.ExitCode}");
                         return processOutput;

@@ -76,11 +76,12 @@ namespace Torritix.SupportAssist.Client.Plugin.DataSanitization.Utility
             _logger.Info("Fetching the current logged-in user details...");
             try
             {
-                var searcher = new ManagementObjectSearcher("SELECT UserName FROM Win32_ComputerSystem");
+                using var searcher = new ManagementObjectSearcher("SELECT UserName FROM Win32_ComputerSystem");
+                using var results = searcher.Get();
                 // Win32_ComputerSystem returns one instance. Its UserName is null when no one is
                 // signed in at the console, and First throws if the query returns nothing; that
                 // case is caught below.
-                currentUser = (string)searcher.Get().Cast<ManagementBaseObject>().First()["UserName"];
+                currentUser = (string)results.Cast<ManagementBaseObject>().First()["UserName"];
             }
             catch (Exception exception)
             {

@@ -32,9 +32,8 @@ namespace Torritix.SupportAssist.Client.Plugin.DataSanitization.Utility
         // It is used to block further execution until the response of the download request is received.
         private readonly AutoResetEvent _autoResetEventForDownload = new AutoResetEvent(false);
         /// <summary>
-        /// Failed is the starting value, so any exception before the completion event arrives
-        /// reports Failed. The field is not reset between calls, so a later call that throws early
-        /// returns the previous call's status.
+        /// Failed is the starting value of each download, so any exception before the completion
+        /// event arrives reports Failed.
         /// </summary>
         private EDownloadStatus downloadStatus = EDownloadStatus.Failed;
 
@@ -114,6 +113,7 @@ namespace Torritix.SupportAssist.Client.Plugin.DataSanitization.Utility
             try
             {
                 _logger.Info(">> Download DDAC Package.");
+                downloadStatus = EDownloadStatus.Failed;
 
                 DirectoryUtility.CreateDirectory(DdacDirectory);
 

@@ -164,9 +164,9 @@ namespace Torritix.SupportAssist.Client.Plugin.DataSanitization.Utility
             // workflow.
             string arguments = "/q /norestart";
 
-            // The process gets 60000 ms, one minute; only exit code 0 counts as success at this
-            // point.
-            bool isVcInstallationSuccess = _ddacProcessUtility.StartProcessAndReadOutput(VcExecutableFile, arguments, null, 60000).ExitCode == 0;
+            // The process gets 60000 ms, one minute; exit code 0, or 3010 when the installer needs
+            // the restart that /norestart held back, counts as success at this point.
+            bool isVcInstallationSuccess = _ddacProcessUtility.StartProcessAndReadOutput(VcExecutableFile, arguments, null, 60000).ExitCode is 0 or 3010;
             if (isVcInstallationSuccess)
             {
                 // A zero exit code alone is not trusted: the registry check must also confirm that
@@ -185,7 +185,7 @@ namespace Torritix.SupportAssist.Client.Plugin.DataSanitization.Utility
             {
                 // The 64-bit registry view is opened explicitly so the lookup does not depend on
                 // whether this process runs as 32-bit or 64-bit.
-                var vcKey = _registryUtility.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
+                using var vcKey = _registryUtility.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
                 if (vcKey == null)
                 {
                     _logger.Warning("VC++ is not installed. BaseKey not found.");
@@ -193,7 +193,7 @@ namespace Torritix.SupportAssist.Client.Plugin.DataSanitization.Utility
                 }
                 // The x64 runtime's values are read from the Wow6432Node path below the 64-bit
                 // base key.
-                var vcSubKey = _registryUtility.OpenSubKey(vcKey, "SOFTWARE\\Wow6432Node\\Microsoft\\VisualStudio\\14.0\\VC\\Runtimes\\x64");
+                using var vcSubKey = _registryUtility.OpenSubKey(vcKey, "SOFTWARE\\Wow6432Node\\Microsoft\\VisualStudio\\14.0\\VC\\Runtimes\\x64");
                 if (vcSubKey == null)
                 {
                     _logger.Warning("VC++ is not installed. SubKey not found.");

@@ -32,7 +32,7 @@ namespace Torritix.SupportAssist.Client.DataStore
     /// </summary>
     public interface IUnitOfWork<T>
     {
-        /// <summary>Opens a transaction.</summary>
+        /// <summary>Opens a transaction; one that fails to open leaves nothing open.</summary>
         void BeginTransaction();
 
         /// <summary>Commits the open transaction.</summary>
@@ -79,8 +79,19 @@ namespace Torritix.SupportAssist.Client.DataStore
         public void BeginTransaction()
         {
             Monitor.Enter(_lock);
-            _session = _sessionFactory.OpenSession();
-            _transaction = _session.BeginTransaction();
+            try
+            {
+                _session = _sessionFactory.OpenSession();
+                _transaction = _session.BeginTransaction();
+            }
+            catch
+            {
+                // A transaction that could not begin leaves nothing open.
+                _session?.Dispose();
+                _session = null;
+                Monitor.Exit(_lock);
+                throw;
+            }
         }
 
         /// <inheritdoc/>

@@ -8,6 +8,7 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Xml.Serialization;
 using Torritix.SupportAssist.Client.DomainModel;
+using Torritix.SupportAssist.Client.Host;
 using Torritix.SupportAssist.Client.Logger;
 
 namespace Torritix.SupportAssist.Client.Utilities
@@ -75,11 +76,12 @@ namespace Torritix.SupportAssist.Client.Utilities
     public static class FolderPath
     {
         /// <summary>
-        /// Gets a folder under the program data folder. All sanitization folders are one folder here.
+        /// Gets a folder under the program data folder, the host's when none is given. All sanitization
+        /// folders are one folder here.
         /// </summary>
         public static string GetFolderPath(EFeaurePath feature, string programDataDir)
         {
-            return Path.Combine(programDataDir, "DataSanitization");
+            return Path.Combine(programDataDir ?? Path.Combine(AppContext.BaseDirectory, HostSettings.Current.ProgramDataDir), "DataSanitization");
         }
     }
 
