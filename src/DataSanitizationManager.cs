@@ -230,7 +230,7 @@ namespace Torritix.SupportAssist.Client.Plugin.DataSanitization
                 var commandTime = commandDateTime.ToUniversalTime();
                 // Age is measured in UTC; for example a command sent 73 hours ago gives 73 > 72
                 // and is rejected, while exactly 72 hours is accepted.
-                if ((DateTime.UtcNow.Subtract(commandTime).TotalHours) > 72d)
+                if ((DateTime.UtcNow.Subtract(commandTime).TotalHours) > DataSanitizationConstants.Misc.MaxCommandAgeInHours)
                 {
                     _logger.Warning($"Command Time {commandDateTime} is older than 72 hours. Rejecting the command.");
                     terminateUtility.TerminateDdacSubAgent();
@@ -419,7 +419,7 @@ namespace Torritix.SupportAssist.Client.Plugin.DataSanitization
             packageDownloadUtility.CancelDownload();
 
             //Add Delay
-            await systemUtility.AddDelayAsync(TimeSpan.FromMilliseconds(10000d));
+            await systemUtility.AddDelayAsync(TimeSpan.FromMilliseconds(DataSanitizationConstants.Misc.CancelCommandWaitIntervalMilliseconds));
 
             // A missing CentralDataStore, like a null result, only affects the folder path
             // argument.
@@ -448,7 +448,7 @@ namespace Torritix.SupportAssist.Client.Plugin.DataSanitization
             flowManager.SignalStepStatusChaged(nameof(FlowStateSignalStatus.CANCELED));
 
             //Add delay
-            await systemUtility.AddDelayAsync(TimeSpan.FromMilliseconds(10000d));
+            await systemUtility.AddDelayAsync(TimeSpan.FromMilliseconds(DataSanitizationConstants.Misc.CancelCommandWaitIntervalMilliseconds));
             _logger.Info("<< Canceled previous in progress DataErase command");
         }
 

@@ -248,7 +248,7 @@ namespace Torritix.SupportAssist.Client.Plugin.DataSanitization.Utility
             // Example: a command time of 1,000,000 seconds since the Unix epoch plus 72 hours adds
             // 259,200 seconds, giving 1,259,200.
             return Extension.ConvertToSystemDateTimeFromUnixTimeStamp(_sanitizationDataAccess.GetLatestCommandTime()).
-                AddHours(72);
+                AddHours(DataSanitizationConstants.Misc.MaxCommandAgeInHours);
         }
     }
 }

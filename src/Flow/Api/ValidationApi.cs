@@ -147,7 +147,7 @@ namespace Torritix.SupportAssist.Client.Plugin.DataSanitization.Flow.Api
             TimeSpan timeDifferenceForCommand = (DateTime.Now.ToUniversalTime()) - latestCommandDateTime;
             // For example, a command stored 49 hours ago gives 49 TotalHours and is rejected,
             // while 47.5 hours passes.
-            if (timeDifferenceForCommand.TotalHours > 48)
+            if (timeDifferenceForCommand.TotalHours > DataSanitizationConstants.Misc.SanitizationDisplayWindowTimeoutHours)
             {
                 _logger.Warning($"Data Sanitization command was not received within 48 hours of triggering the command.");
                 return false;
