@@ -71,7 +71,7 @@ namespace Torritix.SupportAssist.Client.Plugin.DataSanitization.DCC
             {
                 // Depends on ProgramDataDir, so the first access also triggers the install-details
                 // lookup.
-                _dccDirectory ??= Path.Combine(FolderPath.GetFolderPath(EFeaurePath.SADataSanitization, ProgramDataDir), "Dcc");
+                _dccDirectory ??= Path.Combine(FolderPath.GetFolderPath(EFeaurePath.SADataSanitization, ProgramDataDir), DataSanitizationConstants.Dcc.DccDirectoryName);
                 return _dccDirectory;
             }
         }
@@ -83,7 +83,7 @@ namespace Torritix.SupportAssist.Client.Plugin.DataSanitization.DCC
         {
             get
             {
-                _cctkExecutableFile ??= Path.Combine(DccDirectory, "cctk.exe");
+                _cctkExecutableFile ??= Path.Combine(DccDirectory, DataSanitizationConstants.Dcc.CctkFileName);
                 return _cctkExecutableFile;
             }
         }
@@ -146,7 +146,7 @@ namespace Torritix.SupportAssist.Client.Plugin.DataSanitization.DCC
             // mode query still goes ahead if it fails.
             await InstallVCRedistributableAsync();
 
-            EBiosMode biosMode = ParseOutputAndGetBiosMode(_processLaunchUtility.StartProcessAndReadOutput(CctkExecutableFile, "--EmbSataRaid"));
+            EBiosMode biosMode = ParseOutputAndGetBiosMode(_processLaunchUtility.StartProcessAndReadOutput(CctkExecutableFile, DataSanitizationConstants.Dcc.BiosModeArgument));
             _logger.Info($"Current BIOS Mode : {biosMode}");
             return biosMode;
         }
@@ -180,7 +180,7 @@ namespace Torritix.SupportAssist.Client.Plugin.DataSanitization.DCC
 
             // The enum name is used verbatim as the setting value, so enum member names must match
             // what cctk accepts.
-            string arguments = $"--EmbSataRaid={biosMode}";
+            string arguments = $"{DataSanitizationConstants.Dcc.BiosModeArgument}={biosMode}";
 
             _sanitizationStatusNotifier.Notify(new SanitizationStatusChangedEventArgs()
             {
@@ -355,7 +355,7 @@ namespace Torritix.SupportAssist.Client.Plugin.DataSanitization.DCC
         {
             
             _logger.Info(">> InstallVCRedistributableAsync");
-            string vcExecutableFile = Path.Combine(DccDirectory, "VC_redist.x64.exe");
+            string vcExecutableFile = Path.Combine(DccDirectory, DataSanitizationConstants.Dcc.VcRedistributableFileName);
             // The installer's signature is checked before the installed-state check, so an
             // unsigned installer fails this step even if VC++ is already present.
             if (!_certificateUtility.ValidateFileCertificate(vcExecutableFile))

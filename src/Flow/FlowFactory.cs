@@ -17,19 +17,19 @@ namespace Torritix.SupportAssist.Client.Plugin.DataSanitization.Flow
         {
             List<IFlowStep> flowSteps = [];
 
-            FlowStep siteConfigurationStep = new("SiteConfiguration", new BaseCommand() { MessageId = Common.Extensions.GetApiName("SiteConfigurationApi"), Command = EPipelineStep.SiteConfiguration.ToString() }, DdacFlowStepExecutionMaxTime);
-            FlowStep ddacConfigEventStep = new("SanitizationParameters", new BaseCommand() { MessageId = Common.Extensions.GetApiName("SanitizationParametersApi"), Command = EPipelineStep.DdacConfiguration.ToString() }, DdacFlowStepExecutionMaxTime);
-            FlowStep validateCommandTimeStep = new("ValidateCommandTime", new BaseCommand() { MessageId = Common.Extensions.GetApiName("ValidationApi"), Command = EPipelineStep.ValidateCommandTime.ToString() }, DdacFlowStepExecutionMaxTime);
-            FlowStep cabDownloadStep = new("CabDownload", new BaseCommand() { MessageId = Common.Extensions.GetApiName("CabDownloadApi"), Command = EPipelineStep.CabDownload.ToString() }, DdacFlowStepExecutionMaxTime);
+            FlowStep siteConfigurationStep = new(DataSanitizationConstants.Flow.SiteConfigurationFlowStep, new BaseCommand() { MessageId = Common.Extensions.GetApiName("SiteConfigurationApi"), Command = EPipelineStep.SiteConfiguration.ToString() }, DdacFlowStepExecutionMaxTime);
+            FlowStep ddacConfigEventStep = new(DataSanitizationConstants.Flow.SanitizationParametersFlowStep, new BaseCommand() { MessageId = Common.Extensions.GetApiName("SanitizationParametersApi"), Command = EPipelineStep.DdacConfiguration.ToString() }, DdacFlowStepExecutionMaxTime);
+            FlowStep validateCommandTimeStep = new(DataSanitizationConstants.Flow.ValidateCommandTimeFlowStep, new BaseCommand() { MessageId = Common.Extensions.GetApiName("ValidationApi"), Command = EPipelineStep.ValidateCommandTime.ToString() }, DdacFlowStepExecutionMaxTime);
+            FlowStep cabDownloadStep = new(DataSanitizationConstants.Flow.CabDownloadFlowStep, new BaseCommand() { MessageId = Common.Extensions.GetApiName("CabDownloadApi"), Command = EPipelineStep.CabDownload.ToString() }, DdacFlowStepExecutionMaxTime);
             // ValidateCommandTime runs again after the download, because the download may take
             // long enough to cross the command's allowed window.
-            FlowStep validateTimeOnResultStep = new("ValidateCommandTime", new BaseCommand() { MessageId = Common.Extensions.GetApiName("ValidationApi"), Command = EPipelineStep.ValidateCommandTime.ToString() }, DdacFlowStepExecutionMaxTime);
+            FlowStep validateTimeOnResultStep = new(DataSanitizationConstants.Flow.ValidateCommandTimeFlowStep, new BaseCommand() { MessageId = Common.Extensions.GetApiName("ValidationApi"), Command = EPipelineStep.ValidateCommandTime.ToString() }, DdacFlowStepExecutionMaxTime);
             // The UEFI CA check and the mode validation share the name "DccModeValidation" and the
             // same handler; only Command tells them apart.
-            FlowStep microsoftUefiCACheckStep = new("DccModeValidation", new BaseCommand() { MessageId = Common.Extensions.GetApiName("DccApi"), Command = EPipelineStep.MicrosoftUefiCACheck.ToString() }, DdacFlowStepExecutionMaxTime);
-            FlowStep validateDccModeStep = new("DccModeValidation", new BaseCommand() { MessageId = Common.Extensions.GetApiName("DccApi"), Command = EPipelineStep.DccModeValidation.ToString() }, DdacFlowStepExecutionMaxTime);
-            FlowStep networkConnectivityCheckStep = new("NetworkStatusCheck", new BaseCommand() { MessageId = Common.Extensions.GetApiName("NetworkStatusApi"), Command = EPipelineStep.NetworkConnectivityCheck.ToString() }, DdacFlowStepExecutionMaxTime);
-            FlowStep showDdacUiStep = new("SanitizeNotification", new BaseCommand() { MessageId = Common.Extensions.GetApiName("DdacNotificationApi"), Command = EPipelineStep.SanitizeNowNotification.ToString() }, DdacFlowStepExecutionMaxTime);
+            FlowStep microsoftUefiCACheckStep = new(DataSanitizationConstants.Flow.DccModeValidationFlowStep, new BaseCommand() { MessageId = Common.Extensions.GetApiName("DccApi"), Command = EPipelineStep.MicrosoftUefiCACheck.ToString() }, DdacFlowStepExecutionMaxTime);
+            FlowStep validateDccModeStep = new(DataSanitizationConstants.Flow.DccModeValidationFlowStep, new BaseCommand() { MessageId = Common.Extensions.GetApiName("DccApi"), Command = EPipelineStep.DccModeValidation.ToString() }, DdacFlowStepExecutionMaxTime);
+            FlowStep networkConnectivityCheckStep = new(DataSanitizationConstants.Flow.NetworkStatusCheckFlowStep, new BaseCommand() { MessageId = Common.Extensions.GetApiName("NetworkStatusApi"), Command = EPipelineStep.NetworkConnectivityCheck.ToString() }, DdacFlowStepExecutionMaxTime);
+            FlowStep showDdacUiStep = new(DataSanitizationConstants.Flow.SanitizeNotificationFlowStep, new BaseCommand() { MessageId = Common.Extensions.GetApiName("DdacNotificationApi"), Command = EPipelineStep.SanitizeNowNotification.ToString() }, DdacFlowStepExecutionMaxTime);
 
             flowSteps.Add(siteConfigurationStep);
             flowSteps.Add(ddacConfigEventStep);
@@ -52,14 +52,14 @@ namespace Torritix.SupportAssist.Client.Plugin.DataSanitization.Flow
         {
             List<IFlowStep> flowSteps = [];
          
-            FlowStep networkConnectivityCheckStep = new("NetworkStatusCheck", new BaseCommand() { MessageId = Common.Extensions.GetApiName("NetworkStatusApi"), Command = EPipelineStep.NetworkConnectivityCheck.ToString() }, DdacFlowStepExecutionMaxTime);
-            FlowStep showDdacUiStep = new("SanitizeNotification", new BaseCommand() { MessageId = Common.Extensions.GetApiName("DdacNotificationApi"), Command = EPipelineStep.SanitizeNowNotification.ToString() }, DdacFlowStepExecutionMaxTime);
-            FlowStep validateCommandTimeStep = new("ValidateCommandTime", new BaseCommand() { MessageId = Common.Extensions.GetApiName("ValidationApi"), Command = EPipelineStep.ValidateCommandTime.ToString() }, DdacFlowStepExecutionMaxTime);
-            FlowStep dccModeChangeStep = new("DccModeChange", new BaseCommand() { MessageId = Common.Extensions.GetApiName("DccApi"), Command = EPipelineStep.DccModeChange.ToString() }, DdacFlowStepExecutionMaxTime);
-            FlowStep configurePreinstallerStep = new("PreInstaller", new BaseCommand() { MessageId = Common.Extensions.GetApiName("PreinstallerApi"), Command = EPipelineStep.ConfigurePreInstaller.ToString() }, DdacFlowStepExecutionMaxTime);
-            FlowStep resetBiosModeStep = new("DccModeReset", new BaseCommand() { MessageId = Common.Extensions.GetApiName("DccApi"), Command = EPipelineStep.ResetBiosMode.ToString() }, DdacFlowStepExecutionMaxTime);
-            FlowStep fileAndClickFeedUploadStep = new("FileAndClickFeedUpload", new BaseCommand() { MessageId = Common.Extensions.GetApiName("UploadApi"), Command = EPipelineStep.FileAndClickFeedUpload.ToString() }, DdacFlowStepExecutionMaxTime);
-            FlowStep restartDeviceStep = new("DeviceRestart", new BaseCommand() { MessageId = Common.Extensions.GetApiName("PreinstallerApi"), Command = EPipelineStep.RestartDevice.ToString() }, DdacFlowStepExecutionMaxTime);
+            FlowStep networkConnectivityCheckStep = new(DataSanitizationConstants.Flow.NetworkStatusCheckFlowStep, new BaseCommand() { MessageId = Common.Extensions.GetApiName("NetworkStatusApi"), Command = EPipelineStep.NetworkConnectivityCheck.ToString() }, DdacFlowStepExecutionMaxTime);
+            FlowStep showDdacUiStep = new(DataSanitizationConstants.Flow.SanitizeNotificationFlowStep, new BaseCommand() { MessageId = Common.Extensions.GetApiName("DdacNotificationApi"), Command = EPipelineStep.SanitizeNowNotification.ToString() }, DdacFlowStepExecutionMaxTime);
+            FlowStep validateCommandTimeStep = new(DataSanitizationConstants.Flow.ValidateCommandTimeFlowStep, new BaseCommand() { MessageId = Common.Extensions.GetApiName("ValidationApi"), Command = EPipelineStep.ValidateCommandTime.ToString() }, DdacFlowStepExecutionMaxTime);
+            FlowStep dccModeChangeStep = new(DataSanitizationConstants.Flow.DccModeChangeFlowStep, new BaseCommand() { MessageId = Common.Extensions.GetApiName("DccApi"), Command = EPipelineStep.DccModeChange.ToString() }, DdacFlowStepExecutionMaxTime);
+            FlowStep configurePreinstallerStep = new(DataSanitizationConstants.Flow.PreInstallerFlowStep, new BaseCommand() { MessageId = Common.Extensions.GetApiName("PreinstallerApi"), Command = EPipelineStep.ConfigurePreInstaller.ToString() }, DdacFlowStepExecutionMaxTime);
+            FlowStep resetBiosModeStep = new(DataSanitizationConstants.Flow.DccModeResetFlowStep, new BaseCommand() { MessageId = Common.Extensions.GetApiName("DccApi"), Command = EPipelineStep.ResetBiosMode.ToString() }, DdacFlowStepExecutionMaxTime);
+            FlowStep fileAndClickFeedUploadStep = new(DataSanitizationConstants.Flow.FileAndClickFeedUploadFlowStep, new BaseCommand() { MessageId = Common.Extensions.GetApiName("UploadApi"), Command = EPipelineStep.FileAndClickFeedUpload.ToString() }, DdacFlowStepExecutionMaxTime);
+            FlowStep restartDeviceStep = new(DataSanitizationConstants.Flow.DeviceRestartFlowStep, new BaseCommand() { MessageId = Common.Extensions.GetApiName("PreinstallerApi"), Command = EPipelineStep.RestartDevice.ToString() }, DdacFlowStepExecutionMaxTime);
 
             flowSteps.Add(networkConnectivityCheckStep);
             if (validateNotification)

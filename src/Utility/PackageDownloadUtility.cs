@@ -85,7 +85,7 @@ namespace Torritix.SupportAssist.Client.Plugin.DataSanitization.Utility
         public bool IsPackageAlreadyDownloaded()
         {
             _logger.Info("Verifying whether the DDAC .cab file exists in the target location...");
-            var ddacCabFilePath = Path.Combine(DdacDirectory, "Ddac.cab");
+            var ddacCabFilePath = Path.Combine(DdacDirectory, DataSanitizationConstants.FileNames.DdacCabFile);
 
             if (!_fileUtility.FileExists(ddacCabFilePath))
             {
@@ -117,7 +117,7 @@ namespace Torritix.SupportAssist.Client.Plugin.DataSanitization.Utility
 
                 DirectoryUtility.CreateDirectory(DdacDirectory);
 
-                var downloadedPackageFilePath = Path.Combine(DdacDirectory, "Ddac.cab");
+                var downloadedPackageFilePath = Path.Combine(DdacDirectory, DataSanitizationConstants.FileNames.DdacCabFile);
                 var downloadFolderPath = CentralDataStore.GetSiteConfigSettingValueAsync(ESiteConfigSettings.BaseUpdateUrl).GetAsyncResult();
 
                 if (String.IsNullOrEmpty(downloadFolderPath))
@@ -157,7 +157,7 @@ namespace Torritix.SupportAssist.Client.Plugin.DataSanitization.Utility
             try
             {
                 _logger.Info("Extracting Ddac.cab");
-                var downloadedPackagePath = Path.Combine(DdacDirectory, "Ddac.cab");
+                var downloadedPackagePath = Path.Combine(DdacDirectory, DataSanitizationConstants.FileNames.DdacCabFile);
 
                 // Verify if the existing package is in proper format
                 if (!_certificateUtility.ValidateFileCertificate(downloadedPackagePath))
@@ -167,7 +167,7 @@ namespace Torritix.SupportAssist.Client.Plugin.DataSanitization.Utility
                 }
 
                 //Decompress cab file to zip file.
-                string decompressedFilePath = Path.Combine(DdacDirectory, "Ddac.zip");
+                string decompressedFilePath = Path.Combine(DdacDirectory, DataSanitizationConstants.FileNames.DdacZipFile);
                 // The cab must unpack to Ddac.zip. A successful decompress that produces no zip
                 // still counts as failure.
                 var success = _cabUtility.DecompressCabFile(downloadedPackagePath, DdacDirectory) && File.Exists(decompressedFilePath);
@@ -180,7 +180,7 @@ namespace Torritix.SupportAssist.Client.Plugin.DataSanitization.Utility
                     _fileUtility.DeleteFile(decompressedFilePath);
 
                     //Save the hash of the file downloaded                    
-                    var isoHash = HashUtility.GetHashFromFile(Path.Combine(DdacDirectory, "SanitizationOs", "SanitizationOs.iso"));
+                    var isoHash = HashUtility.GetHashFromFile(Path.Combine(DdacDirectory, DataSanitizationConstants.Blancco.BlanccoDirectoryName, DataSanitizationConstants.Blancco.SanitizationOsFileName));
                     //_sanitizationDataAccess should not be null at this time
                     _sanitizationDataAccess.SaveAppSettingValue(EDataSanitizationAppSetting.SanitizationIsoFileHash, isoHash, true);
                 }

@@ -2,6 +2,7 @@ using Torritix.Client.Framework.Interfaces;
 using Torritix.SupportAssist.Client.AgentContracts;
 using Torritix.SupportAssist.Client.DomainModel;
 using Torritix.SupportAssist.Client.Logger;
+using Torritix.SupportAssist.Client.Plugin.DataSanitization.Common;
 using Torritix.SupportAssist.Client.Plugin.DataSanitization.Interfaces.Utility;
 using Torritix.SupportAssist.Client.SecurityHelper;
 using Torritix.SupportAssist.Client.ServiceRegistry;
@@ -97,7 +98,7 @@ namespace Torritix.SupportAssist.Client.Plugin.DataSanitization.Utility
                 {
                     // Resolves to the common app data feature folder under the program data
                     // directory, with "Dcc" appended; the runtime installer is expected inside it.
-                    _dccDirectory = Path.Combine(FolderPath.GetFolderPath(EFeaurePath.SAAppDataCommon, ProgramDataDir), "Dcc");
+                    _dccDirectory = Path.Combine(FolderPath.GetFolderPath(EFeaurePath.SAAppDataCommon, ProgramDataDir), DataSanitizationConstants.Dcc.DccDirectoryName);
                 }
                 return _dccDirectory;
             }
@@ -114,7 +115,7 @@ namespace Torritix.SupportAssist.Client.Plugin.DataSanitization.Utility
                 {
                     // Built once from DccDirectory, so it always points at VC_redist.x64.exe
                     // inside the Dcc folder.
-                    _vcExecutableFile = Path.Combine(DccDirectory, "VC_redist.x64.exe");
+                    _vcExecutableFile = Path.Combine(DccDirectory, DataSanitizationConstants.Dcc.VcRedistributableFileName);
                 }
                 return _vcExecutableFile;
             }
@@ -193,7 +194,7 @@ namespace Torritix.SupportAssist.Client.Plugin.DataSanitization.Utility
                 }
                 // The x64 runtime's values are read from the Wow6432Node path below the 64-bit
                 // base key.
-                using var vcSubKey = _registryUtility.OpenSubKey(vcKey, "SOFTWARE\\Wow6432Node\\Microsoft\\VisualStudio\\14.0\\VC\\Runtimes\\x64");
+                using var vcSubKey = _registryUtility.OpenSubKey(vcKey, DataSanitizationConstants.Dcc.VcRedistRegistryKey);
                 if (vcSubKey == null)
                 {
                     _logger.Warning("VC++ is not installed. SubKey not found.");
@@ -219,7 +220,7 @@ namespace Torritix.SupportAssist.Client.Plugin.DataSanitization.Utility
                 if (string.IsNullOrEmpty(expectedVcVersion))
                 {
                     // Fallback minimum used when the installer file's version cannot be read.
-                    expectedVcVersion = "14.36.32532.0";
+                    expectedVcVersion = DataSanitizationConstants.Dcc.VCppMinInstallationVersion;
                 }
                 Version expectedVersion = new Version(expectedVcVersion);
                 // The registry version carries a leading "v", which is trimmed before parsing,

@@ -66,7 +66,7 @@ namespace Torritix.SupportAssist.Client.Plugin.DataSanitization.Flow.Api
                     _logger.Info("Command executed successfully.");
                     // A custom status string that routes the flow to the controller-mode reset
                     // step instead of the normal next step.
-                    _flowManager.SignalStepStatusChaged("DccModeReset");
+                    _flowManager.SignalStepStatusChaged(DataSanitizationConstants.Flow.DccModeResetFlowStep);
                     break;
 
                 case EPipelineStep.RestartDevice:
@@ -103,7 +103,7 @@ namespace Torritix.SupportAssist.Client.Plugin.DataSanitization.Flow.Api
             // The image path is built under the install's program data directory. If the install
             // details are null, the directory argument is null, and the folder lookup decides the
             // result.
-            string sanitizeOsIsoPath = Path.Combine(Path.Combine(FolderPath.GetFolderPath(EFeaurePath.ProgramData, CentralDataStore.GetInstallDetailsAsync().GetAsyncResult()?.ProgramDataDir), "SanitizationOs"), "SanitizationOs.iso");
+            string sanitizeOsIsoPath = Path.Combine(Path.Combine(FolderPath.GetFolderPath(EFeaurePath.ProgramData, CentralDataStore.GetInstallDetailsAsync().GetAsyncResult()?.ProgramDataDir), DataSanitizationConstants.Blancco.BlanccoDirectoryName), DataSanitizationConstants.Blancco.SanitizationOsFileName);
             string runningIsoHash = HashUtility.GetHashFromFile(sanitizeOsIsoPath);
             string savedSanitizeIsoFileHash = _sanitizationDataAccess.GetAppSettingValue(EDataSanitizationAppSetting.SanitizationIsoFileHash);
 
