@@ -31,7 +31,7 @@ namespace Torritix.SupportAssist.Client.Plugin.DataSanitization.DCC
 
         private readonly ISanitizationDataAccess _sanitizationDataAccess;
         private readonly IPluginResolver _pluginResolver;
-        private readonly Torritix.SupportAssist.Client.Plugin.DataSanitization.Interfaces.Common.ISanitizationStatusNotifier _sanitizationStatusNotifier;
+        private readonly ISanitizationStatusNotifier _sanitizationStatusNotifier;
         private static readonly ILogger _logger = LogManager.GetLogger(typeof(DccManager));
         
 

@@ -185,8 +185,7 @@ namespace Torritix.SupportAssist.Client.Plugin.DataSanitization.DataStore
             }
             catch (Exception ex)
             {
-                // The message names GetCommandByTime although this is SaveCommand.
-                _logger.Error($"Exception occurred in GetCommandByTime: {ex.Message}");
+                _logger.Error($"Exception occurred in SaveCommand: {ex.Message}");
                 UnitOfWork.RollbackTransaction();
             }
             return false;
@@ -210,7 +209,7 @@ namespace Torritix.SupportAssist.Client.Plugin.DataSanitization.DataStore
             }
             catch (Exception ex)
             {
-                _logger.Error($"Exception occurred in GetCommandByTime: {ex.Message}");
+                _logger.Error($"Exception occurred in GetLatestCommandTime: {ex.Message}");
                 UnitOfWork.RollbackTransaction();
             }
 
@@ -248,15 +247,15 @@ namespace Torritix.SupportAssist.Client.Plugin.DataSanitization.DataStore
             try
             {
                 _logger.Debug($"Attempting to fetch random secure key.");
-                // The variable name suggests encryption, but the value is read as stored and used
-                // directly as the key. The row is read here, not through GetAppSettingValue, so a
-                // failed read reaches the catch instead of passing for a missing key.
+                // The key is read as stored and used directly. The row is read here, not through
+                // GetAppSettingValue, so a failed read reaches the catch instead of passing for a
+                // missing key.
                 UnitOfWork.BeginTransaction();
-                var encryptedDecryptionKey = UnitOfWork.Repository<SanitizationAppSettings>().Read()?.FirstOrDefault(x => x.Key == EDataSanitizationAppSetting.EncryptDecryptKey.ToString())?.Value;
+                var storedKey = UnitOfWork.Repository<SanitizationAppSettings>().Read()?.FirstOrDefault(x => x.Key == EDataSanitizationAppSetting.EncryptDecryptKey.ToString())?.Value;
                 UnitOfWork.CommitTransaction();
-                if (!string.IsNullOrEmpty(encryptedDecryptionKey))
+                if (!string.IsNullOrEmpty(storedKey))
                 {
-                    return encryptedDecryptionKey;
+                    return storedKey;
                 }
 
                 var randomSecureKey = _encryptionDecryption.GenerateRandomSecureKey();

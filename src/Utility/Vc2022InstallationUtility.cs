@@ -201,13 +201,13 @@ namespace Torritix.SupportAssist.Client.Plugin.DataSanitization.Utility
                     return false;
                 }
 
-                object? isVc2022Installed = vcSubKey.GetValue("Bld", null);
+                object? installedBuild = vcSubKey.GetValue("Bld", null);
                 object? isInstalled = vcSubKey.GetValue("Installed", null);
                 object? installedVersion = vcSubKey.GetValue("Version", null);
-                _logger.Debug($"Bld : {isVc2022Installed} | Installed : {isInstalled} | Installed VC Version : {installedVersion}");
+                _logger.Debug($"Bld : {installedBuild} | Installed : {isInstalled} | Installed VC Version : {installedVersion}");
                 // All three values must exist; if any one is missing, the runtime counts as not
                 // installed.
-                if (isVc2022Installed == null || isInstalled == null || installedVersion == null)
+                if (installedBuild == null || isInstalled == null || installedVersion == null)
                 {
                     _logger.Warning("VC++ details installation details missing in registry.");
                     return await Task.FromResult(false);
@@ -226,9 +226,9 @@ namespace Torritix.SupportAssist.Client.Plugin.DataSanitization.Utility
                 // The registry version carries a leading "v", which is trimmed before parsing,
                 // e.g. "v14.38.33130.00" becomes 14.38.33130.0. A non-string or malformed value
                 // throws, and the catch turns that into false.
-                Version installedVersionTracer = new((installedVersion as string).Trim('v'));
+                Version installedVcVersion = new((installedVersion as string).Trim('v'));
                 // DDAC required VC++ installed
-                bool isDdacVc2022Installed = isInstalled.ToString() == "1" && installedVersionTracer >= expectedVersion;
+                bool isDdacVc2022Installed = isInstalled.ToString() == "1" && installedVcVersion >= expectedVersion;
                 _logger.Info($"IsVc2022Installed: {isDdacVc2022Installed}");
                 return isDdacVc2022Installed;
 

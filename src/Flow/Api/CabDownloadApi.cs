@@ -111,13 +111,13 @@ namespace Torritix.SupportAssist.Client.Plugin.DataSanitization.Flow.Api
                 }
                 _logger.Info("Attempting to download the DDAC cab file.");
 
-                var isCabDownloaded = _downloadUtility.DownloadPackage();
+                var downloadStatus = _downloadUtility.DownloadPackage();
 
-                bool isDownloadSucceed = isCabDownloaded == DownloadManager.EDownloadStatus.Success;
+                bool isDownloadSucceed = downloadStatus == DownloadManager.EDownloadStatus.Success;
 
                 _logger.Info($"Is DDAC cab file downloaded successfully: {isDownloadSucceed}");
 
-                return isCabDownloaded;
+                return downloadStatus;
             }
             catch (Exception ex)
             {

@@ -16,7 +16,7 @@ public interface IDdacProcessUtility : IDdacUtility
     /// <param name="timeout">Time to be waited for the execution to be completed.</param>
     /// <returns>Process Output</returns>
     /// <remarks>
-    /// If Operation exceeds the timeout period then a exception is thrown.
+    /// If the operation exceeds the timeout period, the process is stopped and exit code -1 is returned.
     /// </remarks>
     ProcessOutput StartProcessAndReadOutput(string fileName, string arguments, string workingDirectory = null,
         int timeout = 60 * 1000);
